@@ -24,9 +24,9 @@ public class NativeMethod
     /// The three delegates are bound once, so each later call goes straight to DynDll without
     /// reflection.
     /// </summary>
-    public static readonly Func<IntPtr, string, IntPtr> GetFunction = (Func<IntPtr, string, IntPtr>) DynDll.GetMethod("GetFunction").CreateDelegate(typeof(Func<IntPtr, string, IntPtr>));
-    public static readonly Func<string, bool, int?, IntPtr> OpenLibrary = (Func<string, bool, int?, IntPtr>) DynDll.GetMethod("OpenLibrary").CreateDelegate(typeof(Func<string, bool, int?, IntPtr>));
-    public static readonly Func<IntPtr, bool> CloseLibrary = (Func<IntPtr, bool>) DynDll.GetMethod("CloseLibrary").CreateDelegate(typeof(Func<IntPtr, bool>));
+    public static readonly Func<IntPtr, string, IntPtr> GetFunction = (Func<IntPtr, string, IntPtr>) DynDll.GetMethod("GetExport").CreateDelegate(typeof(Func<IntPtr, string, IntPtr>));
+    public static readonly Func<string, IntPtr> OpenLibrary = (Func<string, IntPtr>) DynDll.GetMethod("OpenLibrary").CreateDelegate(typeof(Func<string, IntPtr>));
+    public static readonly Func<IntPtr, bool> CloseLibrary = (Func<IntPtr, bool>) DynDll.GetMethod("TryCloseLibrary").CreateDelegate(typeof(Func<IntPtr, bool>));
 
     /// <summary>
     /// Handles stay open for the whole session; nothing here closes or removes them.
@@ -59,7 +59,7 @@ public class NativeMethod
             // Each loop fills the cache on its first miss and reads the stored handle on the next
             // pass; a cached entry skips the native call.
             while (!Libraries.TryGetValue(lib, out libHandle))
-                Libraries[lib] = OpenLibrary(lib, false, null);
+                Libraries[lib] = OpenLibrary(lib);
             while (!Functions.TryGetValue(name, out nameHandle))
                 Functions[name] = GetFunction(libHandle, name);
             Delegate value = null;
@@ -70,7 +70,7 @@ public class NativeMethod
             {
                 types.Add(returnType);
                 value = Marshal.GetDelegateForFunctionPointer(nameHandle,
-                    Type.GetType($"System.Func`{types.Count + 1}").MakeGenericType(types.ToArray()));
+                    Type.GetType($"System.Func`{types.Count}").MakeGenericType(types.ToArray()));
             }
             else
                 value = Marshal.GetDelegateForFunctionPointer(nameHandle,

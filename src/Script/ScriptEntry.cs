@@ -108,9 +108,9 @@ namespace Script
         }
 
         /// <summary>
-        /// Reads the "Name:Type:Value" lines written by Save. A line with fewer than three
-        /// colon-separated parts throws IndexOutOfRangeException, and an unknown name throws
-        /// KeyNotFoundException.
+        /// Reads the "Name:Type:Value" lines written by Save; the value keeps its own colons. A line
+        /// with fewer than three colon-separated parts throws IndexOutOfRangeException, and an unknown
+        /// name throws KeyNotFoundException.
         /// </summary>
         public static ScriptEntry Load(string file)
         {
@@ -123,7 +123,7 @@ namespace Script
                 string line = "";
                 while ((line = reader.ReadLine()?.Log()) != null)
                 {
-                    var splitted = line.Split(':');
+                    var splitted = line.Split(new[] { ':' }, 3);
                     var fieldName = splitted[0];
                     var fieldType = splitted[1];
                     var fieldValue = splitted[2];
@@ -447,6 +447,21 @@ namespace Script
 
                     GUILayout.Space(2);
                     GUILayout.EndHorizontal();
+                }
+
+                GUILayout.BeginHorizontal();
+
+                if (GUILayout.Button("Add NativeInterop"))
+                    NativeInterops.Add(new NativeMethod("", ""));
+
+                GUILayout.FlexibleSpace();
+                GUILayout.EndHorizontal();
+
+                for (int i = 0; i < NativeInterops.Count; i++)
+                {
+                    NativeInterops[i].Show();
+                    if (GUILayout.Button("Remove"))
+                        NativeInterops.RemoveAt(i);
                 }
                 }, 20);
 

@@ -99,7 +99,7 @@ namespace Script
         public static T[] EmptyArray<T>() => Array.Empty<T>();
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static UnityObject ToUnityObject(UnityEngine.Component comp) => comp;
+        public static UnityObject ToUnityObject(UnityEngine.Component comp) => (UnityObject)comp;
 
         public static Type UnityObject = typeof(UnityObject);
     }

@@ -144,7 +144,8 @@ public static class Utils
     /// <summary>
     /// Builds a fresh static void method with the given parameter types and names. Each call copies
     /// its arguments into same-named static fields and then invokes the static Action field
-    /// "patch". The caller assigns "patch" on toRegister before the method runs.
+    /// "patch"; after it, by-ref parameters get their fields' values back. The caller assigns
+    /// "patch" on toRegister before the method runs.
     /// </summary>
     public static MethodInfo ToPatchMethod(out Type toRegister, params (Type, string)[] patchParameters)
     {
@@ -174,17 +175,15 @@ public static class Utils
             // The method is static, so argument 0 is the first declared parameter and index maps
             // directly.
             ilGen.Emit(OpCodes.Ldarg, index);
-            ilGen.Emit(OpCodes.Stsfld, field);
             if (patchParameters[index].Item1.IsByRef)
-            {
-                ilGen.Emit(OpCodes.Ldsfld, field);
-                ilGen.Emit(OpCodes.Starg, index);
-            }
+                ilGen.Emit(OpCodes.Ldobj, field.FieldType);
+            ilGen.Emit(OpCodes.Stsfld, field);
         }
 
         // Throws NullReferenceException when called if "patch" was never assigned.
         ilGen.Emit(OpCodes.Ldsfld, scriptField);
         ilGen.Emit(OpCodes.Callvirt, invMethod);
+        WriteBack(ilGen, patchParameters, methodFields);
         ilGen.Emit(OpCodes.Ret);
 
         toRegister = typeBuilder.CreateType();
@@ -220,12 +219,9 @@ public static class Utils
         {
             var field = methodFields[index];
             ilGen.Emit(OpCodes.Ldarg, index);
-            ilGen.Emit(OpCodes.Stsfld, field);
             if (patchParameters[index].Item1.IsByRef)
-            {
-                ilGen.Emit(OpCodes.Ldsfld, field);
-                ilGen.Emit(OpCodes.Starg, index);
-            }
+                ilGen.Emit(OpCodes.Ldobj, field.FieldType);
+            ilGen.Emit(OpCodes.Stsfld, field);
         }
 
         ilGen.Emit(OpCodes.Ldsfld, scriptField);
@@ -237,11 +233,26 @@ public static class Utils
             ilGen.Emit(OpCodes.Unbox_Any, retType);
         else
             ilGen.Emit(OpCodes.Castclass, retType);
+        WriteBack(ilGen, patchParameters, methodFields);
         ilGen.Emit(OpCodes.Ret);
         
         toRegister = typeBuilder.CreateType();
         var ret = toRegister.GetMethod(methodName, BindingFlags.Static | BindingFlags.Public);
         return ret;
+    }
+
+    /// <summary>
+    /// Stores each by-ref parameter's field back through its reference, leaving the stack as it is.
+    /// </summary>
+    static void WriteBack(ILGenerator ilGen, (Type, string)[] patchParameters, List<FieldBuilder> methodFields)
+    {
+        for (var index = 0; index < methodFields.Count; index++)
+        {
+            if (!patchParameters[index].Item1.IsByRef) continue;
+            ilGen.Emit(OpCodes.Ldarg, index);
+            ilGen.Emit(OpCodes.Ldsfld, methodFields[index]);
+            ilGen.Emit(OpCodes.Stobj, methodFields[index].FieldType);
+        }
     }
 
     /// <summary>
