@@ -59,6 +59,14 @@ public class ScriptTests : ModTest
         lens.Compile();
         Assert.Contains("nothing", lens.ErrorMsg);
         Assert.Null(lens.Script.StaticWrapper);
+
+        var unknown = NewScript("Unknown", ScriptLang.Lens, "a");
+        unknown.HasParam = true;
+        unknown.Parameters.Add(("NoSuchType", "a"));
+        unknown.NativeInterops.Add(new NativeMethod("", ""));
+        unknown.Compile();
+        Assert.Equal("Every parameter needs a known type and a name.", unknown.ErrorMsg);
+        Assert.Null(Util.Utils.FindType("No.Such.Type"));
     }
 
     [Fact]

@@ -79,7 +79,7 @@ public abstract class Script
             var fields = parameters.ToList();
             return () =>
             {
-                foreach (var (name, field) in fields) engine.SetGlobalValue(name, field.GetValue(null) ?? Null.Value);
+                foreach (var (name, field) in fields) engine.SetGlobalValue(name, field.GetValue(null));
                 var value = compiled.Evaluate(engine);
                 return value is Undefined || value is Null ? null : value is ConcatenatedString text ? text.ToString() : value;
             };
