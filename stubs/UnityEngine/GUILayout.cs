@@ -4,7 +4,6 @@
 // control N in the next frame.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine
 {
