@@ -17,7 +17,7 @@ public class EntryTests : ModTest
         script.HasReturn = script.HasParam = true;
         script.Types.Add("System.Int32");
         script.Methods.AddRange(new[] { "System.Math::Max(int,int)", "System.Math::Abs(int)" });
-        script.Parameters.AddRange(new[] { ("int", "a"), ("string", "b") });
+        script.Parameters.AddRange(new[] { ("int", "a"), ("string", "b"), ("int", "max_value") });
         script.Scripts.Add("Other");
         script.NativeInterops.AddRange(new[] { new NativeMethod("libc", "abs", "int", "int"), new NativeMethod("libc", "rand", "int") });
         script.Save();
@@ -27,6 +27,8 @@ public class EntryTests : ModTest
         foreach (var field in ScriptEntry.fields.Values.Where(f => f.Name != nameof(ScriptEntry.NativeInterops)))
             Assert.Equal(field.GetValue(script), field.GetValue(loaded));
         Assert.Equal(script.NativeInterops.Select(NativeMethod.Serialize), loaded.NativeInterops.Select(NativeMethod.Serialize));
+        var windows = NativeMethod.Deserialize(NativeMethod.Serialize(script.NativeInterops[0]).Replace("\n", "\r\n"));
+        Assert.Equal(("libc", "abs", "int", "int"), (windows.Library, windows.Name, windows.ReturnType, windows.ParameterTypes.Single()));
         Assert.IsType<System.Func<int, int, int>>(ScriptLib.Utils.CreateDelegateAuto((System.Reflection.MethodInfo)Util.Utils.FindMethod(loaded.Methods[0])));
     }
 

@@ -20,6 +20,9 @@ public class HelperTests : ModTest
         Assert.Throws<NullReferenceException>(() => Utils.FindType("No.Such.Type", true));
         Assert.Equal(typeof(Math).GetMethod("Max", new[] { typeof(int), typeof(int) }), Utils.FindMethod("System.Math::Max(int,int)"));
         Assert.Equal(typeof(StringBuilder).GetConstructor(new[] { typeof(int) }), Utils.FindMethod("System.Text.StringBuilder::ctor(int)"));
+        Assert.Equal(typeof(StringBuilder).GetConstructor(System.Type.EmptyTypes), Utils.FindMethod("System.Text.StringBuilder::ctor"));
+        Assert.Equal(typeof(Guid).GetMethod("NewGuid"), Utils.FindMethod("System.Guid::NewGuid()"));
+        Assert.Equal(typeof(UnityObject).GetMethod("OnRenderImage"), Utils.FindMethod("Script.UnityObject::OnRenderImage(UnityEngine.RenderTexture, UnityEngine.RenderTexture)"));
         Assert.Equal(typeof(ScriptHelper).TypeInitializer, Utils.FindMethod("Script.ScriptHelper::cctor"));
         Assert.Equal(typeof(Main).GetMethod("Load"), Utils.FindMethod("Script.Main::Load"));
         Assert.Equal(typeof(Main).GetField("Scripts"), Utils.FindField("Script.Main::Scripts"));

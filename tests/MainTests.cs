@@ -31,6 +31,10 @@ public class MainTests : ModTest
         Assert.Contains("Runtime Error on \"First\"", Log.ToString());
         Assert.Null(ScriptHelper.GetValue("second"));
         Assert.Equal(true, ScriptHelper.GetValue("third"));
+
+        Mod.OnToggle(Mod, false);
+        Mod.OnToggle(Mod, true);
+        Assert.Equal(new[] { "First", "Second", "Third" }, Main.Scripts.Select(s => s.Name));
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

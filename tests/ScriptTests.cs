@@ -67,6 +67,14 @@ public class ScriptTests : ModTest
         unknown.Compile();
         Assert.Equal("Every parameter needs a known type and a name.", unknown.ErrorMsg);
         Assert.Null(Util.Utils.FindType("No.Such.Type"));
+
+        var caller = NewScript("Caller", ScriptLang.Lens, "Callee ()");
+        var callee = NewScript("Callee", ScriptLang.Lens, "Caller ()");
+        caller.Scripts.Add("Callee");
+        callee.Scripts.Add("Caller");
+        caller.Compile();
+        Assert.False(caller.CompiledSuccessful || callee.CompiledSuccessful);
+        Assert.Equal("\"Caller\" is still compiling and calls \"Callee\".", callee.ErrorMsg);
     }
 
     [Fact]

@@ -39,9 +39,10 @@ namespace Script
                     var mainFolder = Path.Combine("Scripts");
                     harmony = new Harmony("ScriptMod");
                     if (!Directory.Exists(mainFolder)) Directory.CreateDirectory(mainFolder);
-                    // Only files ending in ".script" are loaded; others in the folder are ignored.
+                    // Only files ending in ".script" are loaded, and none that a listed script came
+                    // from; others in the folder are ignored.
                     var scripts = Directory.GetFiles(mainFolder)
-                        .Where(f => f.EndsWith(".script"));
+                        .Where(f => f.EndsWith(".script") && Scripts.All(s => s.FileName != f));
                     foreach (var file in scripts)
                     {
                         var script = ScriptEntry.Load(file);

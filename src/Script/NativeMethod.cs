@@ -159,7 +159,7 @@ public class NativeMethod
     }
     public static NativeMethod Deserialize(string str)
     {
-        var elements = str.Split('\n');
+        var elements = str.Split('\r', '\n');
         var library = "";
         var name = "";
         var returnType = "";

@@ -43,6 +43,7 @@ namespace Script
         public bool Patched;
         public bool Resolver;
         public bool CompiledSuccessful;
+        public bool Compiling;
 
         public ScriptLib.Script Script = ScriptLib.Script.LensScript();
         public MethodBase PatchedTarget = null;
@@ -174,9 +175,10 @@ namespace Script
                         var splittedF = fieldValue.Split('#');
                         for (int i = 0; i < splittedF.Length; i++)
                         {
-                            // Each item is "type_name"; an underscore inside the type or the name
-                            // shifts the parts, and a missing one throws.
-                            var parts = splittedF[i].Split('_');
+                            // Each item is "type_name", split at the first underscore: the name
+                            // keeps its own underscores, one inside the type shifts the parts, and
+                            // a missing one throws.
+                            var parts = splittedF[i].Split(new[] { '_' }, 2);
                             list.Add((parts[0].Replace("\"", ""), parts[1].Replace("\"", "")));
                         }
                         fieldInfo.SetValue(scr, list);
@@ -506,6 +508,7 @@ namespace Script
         {
             try
             {
+                Compiling = true;
                 var option = new ScriptLib.CompilerOptions();
                 option.AddType(typeof(ScriptHelper), typeof(UnityObject));
                 if (!string.IsNullOrWhiteSpace(Target))
@@ -518,8 +521,10 @@ namespace Script
                     {
                         // First throws when a listed script name is not loaded, and that fails the
                         // whole compile. A called script that was never compiled is compiled
-                        // first.
+                        // first, unless it is still compiling because it calls this one back.
                         var sc = Main.Scripts.First(scr => scr.Name == s);
+                        if (sc.Script.StaticWrapper == null && sc.Compiling)
+                            throw new InvalidOperationException($"\"{sc.Name}\" is still compiling and calls \"{Name}\".");
                         if (sc.Script.StaticWrapper == null) sc.Compile();
                         option.AddMethod((sc.Name, sc.Script.StaticWrapper));
                     }
@@ -564,6 +569,10 @@ namespace Script
                 CompiledSuccessful = false;
                 if(Main.Setting.DebugMode)
                 Main.Logger.Log(e.ToString());
+            }
+            finally
+            {
+                Compiling = false;
             }
         }
 

@@ -118,10 +118,11 @@ namespace Script
         public Action OnPreRenderAction = () => { };
         /// <summary>
         /// Only a camera's object receives this. Declaring the method makes the camera pass its
-        /// image through here, and dest is what the camera outputs.
+        /// image through here, and dest is what the camera outputs; the default handler copies src
+        /// to it unchanged.
         /// </summary>
         public void OnRenderImage(RenderTexture src, RenderTexture dest) => OnRenderImageAction(src, dest);
-        public Action<RenderTexture, RenderTexture> OnRenderImageAction = (src, dest) => { };
+        public Action<RenderTexture, RenderTexture> OnRenderImageAction = (src, dest) => Graphics.Blit(src, dest);
         public void OnRenderObject() => OnRenderObjectAction();
         public Action OnRenderObjectAction = () => { };
         public void OnServerInitialized() => OnServerInitializedAction();

@@ -18,6 +18,11 @@ namespace UnityEngine
     public class Collision2D { }
     public class ControllerColliderHit { }
 
+    public static class Graphics
+    {
+        public static void Blit(RenderTexture source, RenderTexture dest) { }
+    }
+
     public enum SystemLanguage { English }
 
     public struct Color

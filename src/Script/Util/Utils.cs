@@ -29,12 +29,12 @@ public static class Utils
     }
 
     /// <summary>
-    /// Resolves a type from text. C# keywords and System names of built-in types are matched first
-    /// after trimming. Any other name goes to Find, which returns null unless throwOnNull is set.
+    /// Resolves a type from text, trimmed first. C# keywords and System names of built-in types are
+    /// matched first. Any other name goes to Find, which returns null unless throwOnNull is set.
     /// </summary>
     public static Type FindType(string typeFullName, bool throwOnNull = false)
     {
-        return typeFullName.Trim() switch
+        return (typeFullName = typeFullName.Trim()) switch
         {
             "System.Type" => typeof(Type),
             "System.Boolean" => typeof(bool),
@@ -78,9 +78,8 @@ public static class Utils
 
         Type Find()
         {
-            // Type.GetType gets the untrimmed name and only finds assembly-qualified names or
-            // types in the calling assembly and mscorlib. Other names fall through to the scan of
-            // every loaded assembly.
+            // Type.GetType only finds assembly-qualified names or types in the calling assembly and
+            // mscorlib. Other names fall through to the scan of every loaded assembly.
             var found = Type.GetType(typeFullName);
             if (found != null)
                 return found;
@@ -88,13 +87,20 @@ public static class Utils
             // "Reflection", or whose full name contains "Harmony", are never returned by this
             // scan.
             foreach (var a in AppDomain.CurrentDomain.GetAssemblies())
-            foreach (var t in a.GetTypes().Where(t => (t.Namespace == null || !t.Namespace.Contains("IO") && !t.Namespace.Contains("Reflection")) && !t.FullName.Contains("Harmony")))
+            foreach (var t in LoadableTypes(a).Where(t => (t.Namespace == null || !t.Namespace.Contains("IO") && !t.Namespace.Contains("Reflection")) && !t.FullName.Contains("Harmony")))
                 if (typeFullName == t.FullName)
                     return t;
             // NullReferenceException is thrown on purpose, so callers passing DebugMode fail
             // loudly instead of getting null.
             if (throwOnNull) throw new NullReferenceException("Cannot Find Type (" + typeFullName + ")");
             return null;
+        }
+
+        // An assembly with a type that cannot be loaded still gives the types that can.
+        static Type[] LoadableTypes(Assembly a)
+        {
+            try { return a.GetTypes(); }
+            catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); }
         }
     }
 
@@ -115,13 +121,13 @@ public static class Utils
         var hasParams = param != null;
         Type[] types = null;
         if (hasParams)
-            types = param.Replace("(", "").Replace(")", "").Split(',').Select(t => FindType(t, Main.Setting.DebugMode)).ToArray();
+            types = param.Replace("(", "").Replace(")", "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(t => FindType(t, Main.Setting.DebugMode)).ToArray();
         var targetType = FindType(typeName, Main.Setting.DebugMode);
         
-        // "ctor" and "cctor" are reserved names that select the instance constructor and the
-        // static initializer instead of a method.
+        // "ctor" and "cctor" are reserved names that select the instance constructor (the
+        // parameterless one when no list is given) and the static initializer instead of a method.
         if (methodName == "ctor") 
-            return targetType.GetConstructor(AccessTools.all, null, types, null);
+            return targetType.GetConstructor(AccessTools.all, null, types ?? Type.EmptyTypes, null);
         else if (methodName == "cctor") 
             return targetType.TypeInitializer;
         else
