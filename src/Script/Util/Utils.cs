@@ -85,22 +85,15 @@ public static class Utils
                 return found;
             // Only exact full-name matches count. Types whose namespace contains "IO" or
             // "Reflection", or whose full name contains "Harmony", are never returned by this
-            // scan.
+            // scan. An assembly with a type that cannot be loaded still gives the types that can.
             foreach (var a in AppDomain.CurrentDomain.GetAssemblies())
-            foreach (var t in LoadableTypes(a).Where(t => (t.Namespace == null || !t.Namespace.Contains("IO") && !t.Namespace.Contains("Reflection")) && !t.FullName.Contains("Harmony")))
+            foreach (var t in AccessTools.GetTypesFromAssembly(a).Where(t => (t.Namespace == null || !t.Namespace.Contains("IO") && !t.Namespace.Contains("Reflection")) && !t.FullName.Contains("Harmony")))
                 if (typeFullName == t.FullName)
                     return t;
             // NullReferenceException is thrown on purpose, so callers passing DebugMode fail
             // loudly instead of getting null.
             if (throwOnNull) throw new NullReferenceException("Cannot Find Type (" + typeFullName + ")");
             return null;
-        }
-
-        // An assembly with a type that cannot be loaded still gives the types that can.
-        static Type[] LoadableTypes(Assembly a)
-        {
-            try { return a.GetTypes(); }
-            catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); }
         }
     }
 
