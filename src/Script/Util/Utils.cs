@@ -156,16 +156,16 @@ public static class Utils
         List<Type> list = new List<Type>();
         list.AddRange(patchParameters.Select(t => t.Item1));
         var methodBuilder = typeBuilder.DefineMethod(methodName,
-            MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Static,
+            MethodAttributes.Public | MethodAttributes.Static,
             CallingConventions.Standard, typeof(void), list.ToArray());
         for (var i = 0; i < patchParameters.Length; i++)
             methodBuilder.DefineParameter(i + 1, ParameterAttributes.None, patchParameters[i].Item2);
         var scriptField = typeBuilder.DefineField("patch", typeof(Action),
-            FieldAttributes.FamANDAssem | FieldAttributes.Family | FieldAttributes.Static);
+            FieldAttributes.Public | FieldAttributes.Static);
         var methodFields = new List<FieldBuilder>();
         foreach (var t in patchParameters)
             methodFields.Add(typeBuilder.DefineField(t.Item2, t.Item1.IsByRef ? t.Item1.GetElementType() : t.Item1,
-                FieldAttributes.FamANDAssem | FieldAttributes.Family | FieldAttributes.Static));
+                FieldAttributes.Public | FieldAttributes.Static));
 
         var ilGen = methodBuilder.GetILGenerator();
         for (var index = 0; index < methodFields.Count; index++)
@@ -202,16 +202,16 @@ public static class Utils
         List<Type> list = new List<Type>();
         list.AddRange(patchParameters.Select(t => t.Item1));
         var methodBuilder = typeBuilder.DefineMethod(methodName,
-            MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Static,
+            MethodAttributes.Public | MethodAttributes.Static,
             CallingConventions.Standard, retType, list.ToArray());
         for (var i = 0; i < patchParameters.Length; i++)
             methodBuilder.DefineParameter(i + 1, ParameterAttributes.None, patchParameters[i].Item2);
         var scriptField = typeBuilder.DefineField("patch", typeof(Func<object>),
-            FieldAttributes.FamANDAssem | FieldAttributes.Family | FieldAttributes.Static);
+            FieldAttributes.Public | FieldAttributes.Static);
         var methodFields = new List<FieldBuilder>();
         foreach (var t in patchParameters)
             methodFields.Add(typeBuilder.DefineField(t.Item2, t.Item1.IsByRef ? t.Item1.GetElementType() : t.Item1,
-                FieldAttributes.FamANDAssem | FieldAttributes.Family | FieldAttributes.Static));
+                FieldAttributes.Public | FieldAttributes.Static));
 
         var ilGen = methodBuilder.GetILGenerator();
         for (var index = 0; index < methodFields.Count; index++)
@@ -266,16 +266,16 @@ public static class Utils
         List<Type> list = new List<Type>();
         list.AddRange(patchParameters.Select(t => t.Item1));
         var methodBuilder = typeBuilder.DefineMethod(methodName,
-            MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Static,
+            MethodAttributes.Public | MethodAttributes.Static,
             CallingConventions.Standard, typeof(void), list.ToArray());
         for (var i = 0; i < patchParameters.Length; i++)
             methodBuilder.DefineParameter(i + 1, ParameterAttributes.None, patchParameters[i].Item2);
         var scriptField = typeBuilder.DefineField("patch", typeof(Action),
-            FieldAttributes.FamANDAssem | FieldAttributes.Family | FieldAttributes.Static);
+            FieldAttributes.Public | FieldAttributes.Static);
         var methodFields = new List<FieldBuilder>();
         foreach (var t in patchParameters)
             methodFields.Add(typeBuilder.DefineField(t.Item2, t.Item1.IsByRef ? t.Item1.GetElementType() : t.Item1,
-                FieldAttributes.FamANDAssem | FieldAttributes.Family | FieldAttributes.Static));
+                FieldAttributes.Public | FieldAttributes.Static));
 
         var ilGen = methodBuilder.GetILGenerator();
         for (var index = 0; index < methodFields.Count; index++)
@@ -306,16 +306,16 @@ public static class Utils
         List<Type> list = new List<Type>();
         list.AddRange(patchParameters.Select(t => t.Item1));
         var methodBuilder = typeBuilder.DefineMethod(methodName,
-            MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.Static,
+            MethodAttributes.Public | MethodAttributes.Static,
             CallingConventions.Standard, retType, list.ToArray());
         for (var i = 0; i < patchParameters.Length; i++)
             methodBuilder.DefineParameter(i + 1, ParameterAttributes.None, patchParameters[i].Item2);
         var scriptField = typeBuilder.DefineField("patch", typeof(Func<object>),
-            FieldAttributes.FamANDAssem | FieldAttributes.Family | FieldAttributes.Static);
+            FieldAttributes.Public | FieldAttributes.Static);
         var methodFields = new List<FieldBuilder>();
         foreach (var t in patchParameters)
             methodFields.Add(typeBuilder.DefineField(t.Item2, t.Item1.IsByRef ? t.Item1.GetElementType() : t.Item1,
-                FieldAttributes.FamANDAssem | FieldAttributes.Family | FieldAttributes.Static));
+                FieldAttributes.Public | FieldAttributes.Static));
 
         var ilGen = methodBuilder.GetILGenerator();
         for (var index = 0; index < methodFields.Count; index++)
