@@ -55,12 +55,12 @@ public class NativeMethod
         var parameterTypes = ParameterTypes.Select(t => Util.Utils.FindType(t, Main.Setting.DebugMode)).ToArray();
         try
         {
-            IntPtr libHandle, nameHandle;
+            IntPtr libHandle, functionHandle;
             // Each loop fills the cache on its first miss and reads the stored handle on the next
             // pass; a cached entry skips the native call.
             while (!Libraries.TryGetValue(lib, out libHandle))
                 Libraries[lib] = OpenLibrary(lib);
-            while (!Functions.TryGetValue(name, out nameHandle))
+            while (!Functions.TryGetValue(name, out functionHandle))
                 Functions[name] = GetFunction(libHandle, name);
             Delegate value = null;
             var types = parameterTypes.ToList();
@@ -69,11 +69,11 @@ public class NativeMethod
             if (returnType != typeof(void))
             {
                 types.Add(returnType);
-                value = Marshal.GetDelegateForFunctionPointer(nameHandle,
+                value = Marshal.GetDelegateForFunctionPointer(functionHandle,
                     Type.GetType($"System.Func`{types.Count}").MakeGenericType(types.ToArray()));
             }
             else
-                value = Marshal.GetDelegateForFunctionPointer(nameHandle,
+                value = Marshal.GetDelegateForFunctionPointer(functionHandle,
                     Type.GetType($"System.Action`{types.Count}").MakeGenericType(types.ToArray()));
 
             return (name, value);

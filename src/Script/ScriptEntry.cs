@@ -159,9 +159,9 @@ namespace Script
                         // Items are joined with '#', so a value that itself contains '#' comes
                         // back split into several items. Quotes are removed because parameter
                         // entries are saved quoted.
-                        var splittedF = fieldValue.Split('#');
-                        for (int i = 0; i < splittedF.Length; i++)
-                            list.Add(splittedF[i].Replace("\"", ""));
+                        var items = fieldValue.Split('#');
+                        for (int i = 0; i < items.Length; i++)
+                            list.Add(items[i].Replace("\"", ""));
 
                         fieldInfo.SetValue(scr, list);
                     }
@@ -172,13 +172,13 @@ namespace Script
                     else if (fieldType == "List<(string, string)>")
                     {
                         var list = new List<(string, string)>();
-                        var splittedF = fieldValue.Split('#');
-                        for (int i = 0; i < splittedF.Length; i++)
+                        var items = fieldValue.Split('#');
+                        for (int i = 0; i < items.Length; i++)
                         {
                             // Each item is "type_name", split at the first underscore: the name
                             // keeps its own underscores, one inside the type shifts the parts, and
                             // a missing one throws.
-                            var parts = splittedF[i].Split(new[] { '_' }, 2);
+                            var parts = items[i].Split(new[] { '_' }, 2);
                             list.Add((parts[0].Replace("\"", ""), parts[1].Replace("\"", "")));
                         }
                         fieldInfo.SetValue(scr, list);
@@ -277,11 +277,11 @@ namespace Script
                     }
                     else if (pair.Value.FieldType == typeof(List<NativeMethod>))
                     {
-                        var cur = (List<NativeMethod>)fieldValue;
-                        if (cur.Any())
+                        var nativeMethods = (List<NativeMethod>)fieldValue;
+                        if (nativeMethods.Any())
                         {
                             writer.WriteLine(pair.Key + ":List<NativeMethod>:");
-                            foreach (var method in cur)
+                            foreach (var method in nativeMethods)
                                 writer.WriteLine(NativeMethod.Serialize(method) + "\n-");
                             writer.WriteLine("|");
                         }
@@ -334,12 +334,12 @@ namespace Script
                                 GUILayout.BeginHorizontal();
 
                                 // The tuple is a copy, so it has to be written back into the list.
-                                var inn = Parameters[i];
+                                var parameter = Parameters[i];
                                 GUILayout.Label($"{i + 1}. Type:");
-                                inn.Item1 = GUILayout.TextField(inn.Item1);
+                                parameter.Item1 = GUILayout.TextField(parameter.Item1);
                                 GUILayout.Label("Name:");
-                                inn.Item2 = GUILayout.TextField(inn.Item2);
-                                Parameters[i] = inn;
+                                parameter.Item2 = GUILayout.TextField(parameter.Item2);
+                                Parameters[i] = parameter;
 
                                 if (GUILayout.Button("Remove"))
                                     Parameters.RemoveAt(i);
@@ -542,11 +542,11 @@ namespace Script
                             option.AddDelegate((name, resolved));
                         else
                         {
-                            string argcs = "";
+                            string args = "";
                             if (interop.ParameterTypes.Any())
-                                argcs = "(" + interop.ParameterTypes.Aggregate((cur, next) => cur + ", " + next) + ")";
-                            else argcs = "()";
-                            Main.Logger.Log("Can't Resolve NativeInterop:" + interop.Name + argcs);
+                                args = "(" + interop.ParameterTypes.Aggregate((cur, next) => cur + ", " + next) + ")";
+                            else args = "()";
+                            Main.Logger.Log("Can't Resolve NativeInterop:" + interop.Name + args);
                         }
                     }
                 }

@@ -255,13 +255,13 @@ public static class Utils
     }
 
     /// <summary>
-    /// Variant without writing back by-ref parameters. Its own ParamType counter and name prefix
-    /// keep its type names apart from the Type{n} names.
+    /// Variant without writing back by-ref parameters. Its own ParamTypeCount and name prefix keep
+    /// its type names apart from the Type{n} names.
     /// </summary>
     public static MethodInfo ToParamMethod(out Type toRegister, params (Type, string)[] patchParameters)
     {
         var invMethod = typeof(Action).GetMethod("Invoke");
-        var typeBuilder = moduleBuilder.DefineType(string.Format("ParamType{0}", ParamType++), TypeAttributes.Public);
+        var typeBuilder = moduleBuilder.DefineType(string.Format("ParamType{0}", ParamTypeCount++), TypeAttributes.Public);
         const string methodName = "Method";
         List<Type> list = new List<Type>();
         list.AddRange(patchParameters.Select(t => t.Item1));
@@ -301,7 +301,7 @@ public static class Utils
     public static MethodInfo ToParamMethodReturn(out Type toRegister, Type retType, params (Type, string)[] patchParameters)
     {
         var invMethod = typeof(Func<object>).GetMethod("Invoke");
-        var typeBuilder = moduleBuilder.DefineType(string.Format("ParamType{0}", ParamType++), TypeAttributes.Public);
+        var typeBuilder = moduleBuilder.DefineType(string.Format("ParamType{0}", ParamTypeCount++), TypeAttributes.Public);
         const string methodName = "Method";
         List<Type> list = new List<Type>();
         list.AddRange(patchParameters.Select(t => t.Item1));
@@ -351,5 +351,5 @@ public static class Utils
     /// Counters only grow and are not synchronized, so the builders expect calls from one thread.
     /// </summary>
     public static int TypeCount = 0;
-    public static int ParamType = 0;
+    public static int ParamTypeCount = 0;
 }
