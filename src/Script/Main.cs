@@ -36,7 +36,7 @@ namespace Script
                 if (value)
                 {
                     // Relative to the process working directory, not the mod folder.
-                    var mainFolder = Path.Combine("Scripts");
+                    var mainFolder = "Scripts";
                     harmony = new Harmony("ScriptMod");
                     if (!Directory.Exists(mainFolder)) Directory.CreateDirectory(mainFolder);
                     // Only files ending in ".script" are loaded, and none that a listed script came
@@ -86,12 +86,11 @@ namespace Script
             modEntry.OnGUI = delegate(UnityModManager.ModEntry mod)
             {
                 // The settings object is edited in place and written out by OnSaveGUI.
-                var setting = Setting;
                 GUILayout.BeginHorizontal();
-                setting.DebugMode = GUILayout.Toggle(setting.DebugMode, "Debug Mode");
-                if (setting.DebugMode)
-                    setting.LogIL = GUILayout.Toggle(setting.LogIL, "Log IL Instruction (JavaScript)");
-                setting.AutoCompile = GUILayout.Toggle(setting.AutoCompile, "Auto Compile OnLoad");
+                Setting.DebugMode = GUILayout.Toggle(Setting.DebugMode, "Debug Mode");
+                if (Setting.DebugMode)
+                    Setting.LogIL = GUILayout.Toggle(Setting.LogIL, "Log IL Instruction (JavaScript)");
+                Setting.AutoCompile = GUILayout.Toggle(Setting.AutoCompile, "Auto Compile OnLoad");
                 GUILayout.FlexibleSpace();
                 GUILayout.EndHorizontal();
                 GUILayout.BeginHorizontal();

@@ -530,7 +530,7 @@ namespace Script
                     }
                 }
                 if (Parameters.Any())
-                    option.AddParameters(Parameters.Select(s => ((Type, string))(FindType(s.Item1), s.Item2)));
+                    option.AddParameters(Parameters.Select(s => (FindType(s.Item1), s.Item2)));
                 if (NativeInterops.Any())
                 {
                     foreach (var interop in NativeInterops)

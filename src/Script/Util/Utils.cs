@@ -153,11 +153,9 @@ public static class Utils
         // name would make DefineType fail.
         var typeBuilder = moduleBuilder.DefineType(string.Format("Type{0}", TypeCount++), TypeAttributes.Public);
         const string methodName = "Method";
-        List<Type> list = new List<Type>();
-        list.AddRange(patchParameters.Select(t => t.Item1));
         var methodBuilder = typeBuilder.DefineMethod(methodName,
             MethodAttributes.Public | MethodAttributes.Static,
-            CallingConventions.Standard, typeof(void), list.ToArray());
+            CallingConventions.Standard, typeof(void), patchParameters.Select(t => t.Item1).ToArray());
         for (var i = 0; i < patchParameters.Length; i++)
             methodBuilder.DefineParameter(i + 1, ParameterAttributes.None, patchParameters[i].Item2);
         var scriptField = typeBuilder.DefineField("patch", typeof(Action),
@@ -186,8 +184,7 @@ public static class Utils
         ilGen.Emit(OpCodes.Ret);
 
         toRegister = typeBuilder.CreateType();
-        var ret = toRegister.GetMethod(methodName, BindingFlags.Static | BindingFlags.Public);
-        return ret;
+        return toRegister.GetMethod(methodName, BindingFlags.Static | BindingFlags.Public);
     }
     
     /// <summary>
@@ -199,11 +196,9 @@ public static class Utils
         var invMethod = typeof(Func<object>).GetMethod("Invoke");
         var typeBuilder = moduleBuilder.DefineType(string.Format("Type{0}", TypeCount++), TypeAttributes.Public);
         const string methodName = "Method";
-        List<Type> list = new List<Type>();
-        list.AddRange(patchParameters.Select(t => t.Item1));
         var methodBuilder = typeBuilder.DefineMethod(methodName,
             MethodAttributes.Public | MethodAttributes.Static,
-            CallingConventions.Standard, retType, list.ToArray());
+            CallingConventions.Standard, retType, patchParameters.Select(t => t.Item1).ToArray());
         for (var i = 0; i < patchParameters.Length; i++)
             methodBuilder.DefineParameter(i + 1, ParameterAttributes.None, patchParameters[i].Item2);
         var scriptField = typeBuilder.DefineField("patch", typeof(Func<object>),
@@ -236,8 +231,7 @@ public static class Utils
         ilGen.Emit(OpCodes.Ret);
         
         toRegister = typeBuilder.CreateType();
-        var ret = toRegister.GetMethod(methodName, BindingFlags.Static | BindingFlags.Public);
-        return ret;
+        return toRegister.GetMethod(methodName, BindingFlags.Static | BindingFlags.Public);
     }
 
     /// <summary>
@@ -263,11 +257,9 @@ public static class Utils
         var invMethod = typeof(Action).GetMethod("Invoke");
         var typeBuilder = moduleBuilder.DefineType(string.Format("ParamType{0}", ParamTypeCount++), TypeAttributes.Public);
         const string methodName = "Method";
-        List<Type> list = new List<Type>();
-        list.AddRange(patchParameters.Select(t => t.Item1));
         var methodBuilder = typeBuilder.DefineMethod(methodName,
             MethodAttributes.Public | MethodAttributes.Static,
-            CallingConventions.Standard, typeof(void), list.ToArray());
+            CallingConventions.Standard, typeof(void), patchParameters.Select(t => t.Item1).ToArray());
         for (var i = 0; i < patchParameters.Length; i++)
             methodBuilder.DefineParameter(i + 1, ParameterAttributes.None, patchParameters[i].Item2);
         var scriptField = typeBuilder.DefineField("patch", typeof(Action),
@@ -290,8 +282,7 @@ public static class Utils
         ilGen.Emit(OpCodes.Ret);
 
         toRegister = typeBuilder.CreateType();
-        var ret = toRegister.GetMethod(methodName, BindingFlags.Static | BindingFlags.Public);
-        return ret;
+        return toRegister.GetMethod(methodName, BindingFlags.Static | BindingFlags.Public);
     }
     
     /// <summary>
@@ -303,11 +294,9 @@ public static class Utils
         var invMethod = typeof(Func<object>).GetMethod("Invoke");
         var typeBuilder = moduleBuilder.DefineType(string.Format("ParamType{0}", ParamTypeCount++), TypeAttributes.Public);
         const string methodName = "Method";
-        List<Type> list = new List<Type>();
-        list.AddRange(patchParameters.Select(t => t.Item1));
         var methodBuilder = typeBuilder.DefineMethod(methodName,
             MethodAttributes.Public | MethodAttributes.Static,
-            CallingConventions.Standard, retType, list.ToArray());
+            CallingConventions.Standard, retType, patchParameters.Select(t => t.Item1).ToArray());
         for (var i = 0; i < patchParameters.Length; i++)
             methodBuilder.DefineParameter(i + 1, ParameterAttributes.None, patchParameters[i].Item2);
         var scriptField = typeBuilder.DefineField("patch", typeof(Func<object>),
@@ -334,8 +323,7 @@ public static class Utils
         ilGen.Emit(OpCodes.Ret);
 
         toRegister = typeBuilder.CreateType();
-        var ret = toRegister.GetMethod(methodName, BindingFlags.Static | BindingFlags.Public);
-        return ret;
+        return toRegister.GetMethod(methodName, BindingFlags.Static | BindingFlags.Public);
     }
 
     /// <summary>
